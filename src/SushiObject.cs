@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Evrotra.Sonanoka {
+    public class SushiObject : SushiBaseObject {
+        bool f = false;
+
+        internal override bool CheckHit(ref bool button1, ref bool button2)
+        {
+            if (!button2) {
+                if (button1 && Game.Hit(Distance)) {
+                    Game.AudioSource.PlayOneShot(Game.Chew);
+                    button1 = false;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            var auto = Game.IsAutoPlay;
+            if (auto && !f && IsHit()) {
+                f = true;
+                Game.AudioSource.PlayOneShot(Game.Chew);
+            }
+        }
+
+        internal override void DestroyHitSushi() {
+            Game.DestroySushi(this, false, true);
+        }
+    }
+}
