@@ -949,10 +949,11 @@ namespace Evrotra.Sonanoka
         /// </summary>
         public void DestroySushi(SushiBaseObject s, bool isBad = false, bool showJudge = true)
         {
-            SushiSet.Remove(s);
+            var inSet = SushiSet.Remove(s);
             if (isBad)
             {
-                if (showJudge)
+                // An item already judged and dropped from the set counts once.
+                if (showJudge && inSet)
                 {
                     InstantiateJudge(JudgeType.Bad);
                 }
