@@ -35,6 +35,14 @@ namespace Evrotra.Sonanoka.Tests
             Directory.Delete(Dir, true);
         }
 
+        /// <summary>Starts the player on that scene and returns what it printed.</summary>
+        protected string Start(string scene)
+        {
+            Output.GetStringBuilder().Clear();
+            Program.Start(scene);
+            return Output.ToString();
+        }
+
         /// <summary>Runs the player's commands and returns what they printed.</summary>
         protected string Run(params string[] commands)
         {
