@@ -51,6 +51,13 @@ namespace Evrotra.Sonanoka.Tests
             return Output.ToString();
         }
 
+        /// <summary>Turns the selector's carousel until that entry is in the centre.</summary>
+        protected void Select(string description)
+        {
+            for (int i = 0; i < 6 && Find<UnityEngine.UI.Text>("Description").text != description; i++)
+                Run("key LeftArrow", "wait 0.6");
+        }
+
         protected static T Find<T>(string name) where T : Component
         {
             return Engine.All().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);

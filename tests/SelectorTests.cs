@@ -34,8 +34,7 @@ namespace Evrotra.Sonanoka.Tests
         [Fact]
         public void TurningShowsTheEntrysCreditsAndOnlyItsDifficulties()
         {
-            for (int i = 0; i < 5 && Find<Text>("Description").text != "A test song"; i++)
-                Run("key LeftArrow", "wait 1");
+            Select("A test song");
             var panel = Run("show ChartPanel");
             Assert.Contains("譜面作成者:me", panel);
             Assert.Contains("作曲者:comp", panel);
