@@ -36,6 +36,7 @@ namespace Evrotra.Sonanoka.Player
 
             editor.EditorText = Engine.Prefab(Ui<Text>("EditorText", null, 0, 0, 400, 40).transform);
             var note = Ui<Image>("Note", null, 0, 0, 100, 100);
+            note.fillCenter = false;
             note.gameObject.AddComponent<EditorEvent>();
             editor.NotePrefab = Engine.Prefab(note.transform);
 

@@ -37,22 +37,29 @@ namespace Evrotra.Sonanoka.Player
         {
             var w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0) return;
+            if (w[0] == "key")
+                foreach (var k in w[1].Split('+')) Input.Down.Add(Enum.Parse<KeyCode>(k, true));
+            if (w[0] == "wait")
+                for (int i = 1; i < Math.Round(Num(w[1]) * 60); i++) Engine.Frame();
+            Engine.Frame(() => Command(w, line.Trim()));
+        }
+
+        // Runs within the frame, as the engine's event system does.
+        static void Command(string[] w, string line)
+        {
             try
             {
                 switch (w[0])
                 {
                     case "key":
-                        foreach (var k in w[1].Split('+')) Input.Down.Add(Enum.Parse<KeyCode>(k, true));
-                        break;
                     case "wait":
-                        for (int i = 1; i < Math.Round(Num(w[1]) * 60); i++) Engine.Frame();
                         break;
                     case "click":
                         Click(w[1]);
                         break;
                     case "type":
                         var field = Named<InputField>(w[1]);
-                        field.text = line.Trim().Substring(line.Trim().IndexOf(w[1], 4) + w[1].Length).Trim();
+                        field.text = line.Substring(line.IndexOf(w[1], 4) + w[1].Length).Trim();
                         field.onEndEdit.Invoke(field.text);
                         break;
                     case "point":
@@ -75,7 +82,6 @@ namespace Evrotra.Sonanoka.Player
             {
                 Console.WriteLine(w[0] + ": " + e.Message);
             }
-            Engine.Frame();
         }
 
         static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
@@ -130,9 +136,7 @@ namespace Evrotra.Sonanoka.Player
             (target as IBeginDragHandler)?.OnBeginDrag(e);
             e.dragging = true;
             e.position = to;
-            Engine.Frame();
             (target as IDragHandler)?.OnDrag(e);
-            Engine.Frame();
             (target as IEndDragHandler)?.OnEndDrag(e);
         }
 
@@ -155,6 +159,7 @@ namespace Evrotra.Sonanoka.Player
             if (graphic != null && !(graphic is Text)) s.Add(graphic.color.ToString());
             var toggle = g.GetComponent<Toggle>();
             if (toggle != null) s.Add("isOn=" + toggle.isOn);
+            if (g.GetComponent<EditorEvent>()?.IsSelected == true) s.Add("selected");
             var group = g.GetComponent<CanvasGroup>();
             if (group != null) s.Add("alpha=" + group.alpha);
             Console.WriteLine(string.Join(" ", s));

@@ -68,6 +68,12 @@ namespace Evrotra.Sonanoka {
 			foreach(var p in deleteBuffer) {
 				c.RemoveNote(p.Value, false);
 			}
+			//消えたものを復元
+			foreach(var p in Buffer) {
+				if(!c.Notes.ContainsKey(p.Key)) {
+					c.AddNote(p.Value, false);
+				}
+			}
 			//カーソル位置を復元
 			c.ScrollCursorTick(CursorTick);
 		}

@@ -111,7 +111,8 @@ namespace UnityEngine
             }
         }
 
-        public static void Frame()
+        /// <summary>Runs one frame; the host's pointer and UI events, if any, come after Start and before Update.</summary>
+        public static void Frame(Action events = null)
         {
             FrameCount++;
             SceneManager.Process();
@@ -121,6 +122,7 @@ namespace UnityEngine
                 b.started = true;
                 Send(b, "Start");
             }
+            events?.Invoke();
             foreach (var b in behaviours.Where(x => x.started && !x.destroyed && x.isActiveAndEnabled))
                 Send(b, "Update");
             foreach (var c in Coroutines.ToList())

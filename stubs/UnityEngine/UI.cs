@@ -117,7 +117,8 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public string text = "";
+        string value = "";
+        public string text { get { return value; } set { this.value = value ?? ""; } }
         public UnityEvent<string> onEndEdit = new UnityEvent<string>();
     }
 
