@@ -19,6 +19,18 @@ namespace Evrotra.Sonanoka.Tests
         protected readonly string Dir = Path.Combine(Path.GetTempPath(), "sonanoka-" + Guid.NewGuid().ToString("N"));
         readonly StringWriter Output = new StringWriter();
 
+        /// <summary>The update server's stand-in is looked for on a free loopback port, where only the news tests serve it.</summary>
+        protected static readonly int UpdatePort;
+
+        static SceneTest()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            UpdatePort = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            Environment.SetEnvironmentVariable("UPDATE_SERVER", "http://127.0.0.1:" + UpdatePort + "/");
+        }
+
         protected SceneTest()
         {
             Directory.CreateDirectory(Dir);
@@ -28,7 +40,7 @@ namespace Evrotra.Sonanoka.Tests
             Console.SetOut(Output);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
             Directory.SetCurrentDirectory(Previous);
