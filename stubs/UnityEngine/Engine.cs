@@ -45,9 +45,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }

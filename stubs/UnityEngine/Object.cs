@@ -207,8 +207,6 @@ namespace UnityEngine
         internal Transform Root() { return parent == null ? this : parent.Root(); }
 
         public Transform Find(string n) { return children.FirstOrDefault(c => c.gameObject.name == n); }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int i) { return children[i]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
         public void SetAsLastSibling()

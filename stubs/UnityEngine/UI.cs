@@ -61,11 +61,10 @@ namespace UnityEngine.EventSystems
         public bool dragging;
     }
 
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -87,9 +86,7 @@ namespace UnityEngine.UI
         public bool fillCenter = true;
     }
 
-    public class Selectable : UIBehaviour { }
-
-    public class Button : Selectable
+    public class Button : UIBehaviour
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
@@ -97,7 +94,7 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour { }
 
-    public class Toggle : Selectable
+    public class Toggle : UIBehaviour
     {
         public ToggleGroup group;
         public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
@@ -115,14 +112,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable
+    public class InputField : UIBehaviour
     {
         string value = "";
         public string text { get { return value; } set { this.value = value ?? ""; } }
         public UnityEvent<string> onEndEdit = new UnityEvent<string>();
     }
 
-    public class Scrollbar : Selectable
+    public class Scrollbar : UIBehaviour
     {
         public float value;
     }
