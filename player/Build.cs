@@ -58,6 +58,15 @@ namespace Evrotra.Sonanoka.Player
             return g;
         }
 
+        /// <summary>The camera tagged "MainCamera", holding the scene's AudioSource.</summary>
+        public static Camera MainCamera()
+        {
+            var camera = Go("Main Camera", null);
+            camera.tag = "MainCamera";
+            camera.AddComponent<AudioSource>();
+            return camera.AddComponent<Camera>();
+        }
+
         public static AudioClip Clip(string name)
         {
             return new AudioClip { name = name };

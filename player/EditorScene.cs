@@ -16,10 +16,7 @@ namespace Evrotra.Sonanoka.Player
             var editor = editorObject.AddComponent<ChartEditor>();
             editor.Chop = Clip("Chop");
             editor.Chew = Clip("Chew");
-            var camera = Go("Main Camera", null);
-            camera.tag = "MainCamera";
-            editor.MainCamera = camera.AddComponent<Camera>();
-            camera.AddComponent<AudioSource>();
+            editor.MainCamera = MainCamera();
             Go("EventSystem", null).AddComponent<EventSystem>();
 
             var canvas = Ui<Canvas>("Canvas", null, 0, -400, 1280, 720);

@@ -16,10 +16,7 @@ namespace Evrotra.Sonanoka.Player
             game.ClipboardAudio1 = Clip("ClipboardAudio1");
             game.ClipboardAudio2 = Clip("ClipboardAudio2");
 
-            var camera = Go("Main Camera", null);
-            camera.tag = "MainCamera";
-            game.MainCamera = camera.AddComponent<Camera>();
-            camera.AddComponent<AudioSource>();
+            game.MainCamera = MainCamera();
             Go("Lane Camera", null).AddComponent<Camera>().tag = "Lane Camera";
 
             game.Rumia = Go("Rumia", null).AddComponent<SpriteRenderer>();

@@ -86,16 +86,22 @@ namespace Evrotra.Sonanoka.Player
 
         static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+        /// <summary>The first active object of that name holding a T, or null.</summary>
+        public static T Find<T>(string name) where T : Component
+        {
+            return Engine.Objects().Where(g => g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(x => x != null);
+        }
+
         static T Named<T>(string name) where T : Component
         {
-            var c = Engine.All().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(x => x != null);
+            var c = Find<T>(name);
             if (c == null) throw new ArgumentException("no active " + typeof(T).Name + " named " + name);
             return c;
         }
 
         static void Click(string name)
         {
-            var toggle = Engine.All().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<Toggle>()).FirstOrDefault(x => x != null);
+            var toggle = Find<Toggle>(name);
             if (toggle == null)
             {
                 Named<Button>(name).onClick.Invoke();
@@ -115,7 +121,7 @@ namespace Evrotra.Sonanoka.Player
         /// <summary>The topmost active handler whose rect holds the point: later in the tree is drawn on top.</summary>
         static T Handler<T>(Vector2 p) where T : class
         {
-            return Engine.All().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>())
+            return Engine.Objects().Select(g => g.GetComponent<T>())
                 .Where(h => h != null && Holds(((Component)(object)h).GetComponent<RectTransform>(), p)).LastOrDefault();
         }
 

@@ -72,7 +72,7 @@ namespace Evrotra.Sonanoka.Tests
 
         protected static T Find<T>(string name) where T : Component
         {
-            return Engine.All().Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+            return Program.Find<T>(name);
         }
 
         /// <summary>A silent mono 16-bit WAV of the given length.</summary>

@@ -87,7 +87,8 @@ namespace UnityEngine
                 foreach (var x in Tree(c.gameObject)) yield return x;
         }
 
-        internal static IEnumerable<GameObject> Objects() { return All().Where(g => g.activeInHierarchy); }
+        /// <summary>The live objects of the loaded scenes that are active in the hierarchy.</summary>
+        public static IEnumerable<GameObject> Objects() { return All().Where(g => g.activeInHierarchy); }
 
         // A Start or Update declared in a base class counts, private or not, as with the engine.
         static void Send(Object target, string message)
@@ -125,7 +126,7 @@ namespace UnityEngine
                 Send(b, "Update");
             foreach (var c in Coroutines.ToList())
             {
-                if (c.Owner.destroyed || !c.Owner.gameObject.activeInHierarchy || c.Owner.transform.Root().gameObject.scene == null)
+                if (c.Owner.destroyed || !c.Owner.gameObject.activeInHierarchy)
                     Coroutines.Remove(c);
                 else if (c.Frame < FrameCount && Time.time >= c.Until)
                 {
