@@ -37,11 +37,15 @@ namespace Evrotra.Sonanoka.Player
         {
             var w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0) return;
-            if (w[0] == "key")
+            if (w[0] == "key" || w[0] == "hold")
                 foreach (var k in w[1].Split('+')) Input.Down.Add(Enum.Parse<KeyCode>(k, true));
-            if (w[0] == "wait")
-                for (int i = 1; i < Math.Round(Num(w[1]) * 60); i++) Engine.Frame();
+            if (w[0] == "hold")
+                Input.Held.UnionWith(Input.Down);
+            // wait S and hold K S run frames for S seconds.
+            if (w[0] == "wait" || w[0] == "hold")
+                for (int i = 1; i < Math.Round(Num(w[w.Length - 1]) * 60); i++) Engine.Frame();
             Engine.Frame(() => Command(w, line.Trim()));
+            Input.Held.Clear();
         }
 
         // Runs within the frame, as the engine's event system does.
@@ -52,6 +56,7 @@ namespace Evrotra.Sonanoka.Player
                 switch (w[0])
                 {
                     case "key":
+                    case "hold":
                     case "wait":
                         break;
                     case "click":

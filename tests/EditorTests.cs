@@ -81,6 +81,8 @@ namespace Evrotra.Sonanoka.Tests
             Assert.Equal(100, Cursor());
             Run("point 330 180");
             Assert.Equal(300, Cursor());
+            Run("hold RightArrow 1");
+            Assert.True(Cursor() > 900);
         }
 
         [Fact]

@@ -192,6 +192,7 @@ namespace UnityEngine
             Coroutines.Clear();
             ToDestroy.Clear();
             Input.Down.Clear();
+            Input.Held.Clear();
             Time.Now = Time.Real = 0;
             Time.timeScale = 1;
         }
@@ -213,13 +214,14 @@ namespace UnityEngine
         public Vector2 position;
     }
 
-    /// <summary>Keys are held for one frame by the player; there is no touch.</summary>
+    /// <summary>Keys that the player puts down or holds; there is no touch.</summary>
     public static class Input
     {
-        public static HashSet<KeyCode> Down = new HashSet<KeyCode>();
+        /// <summary>Keys that went down this frame, and keys the host holds past that frame.</summary>
+        public static HashSet<KeyCode> Down = new HashSet<KeyCode>(), Held = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) { return Down.Contains(key); }
         public static bool GetKeyDown(string name) { return Enum.TryParse(name, true, out KeyCode key) && Down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return Down.Contains(key); }
+        public static bool GetKey(KeyCode key) { return Down.Contains(key) || Held.Contains(key); }
         public static bool anyKeyDown { get { return Down.Count > 0; } }
         public static bool touchSupported { get { return false; } }
         public static Touch[] touches { get { return new Touch[0]; } }
