@@ -135,13 +135,13 @@ namespace Evrotra.Sonanoka
         }
 
         /// <summary>
-        /// Removal comes first because AddNote at the same tick would otherwise replace the old
-        /// note without recording its own snapshot.
+        /// Removal comes first and records the one snapshot, so a single undo brings the old note
+        /// back.
         /// </summary>
         internal void UpdateNote(Note old, Note b, bool snapshot)
         {
             RemoveNote(old, snapshot);
-            AddNote(b, snapshot);
+            AddNote(b);
         }
 
         /// <summary>
@@ -336,8 +336,8 @@ namespace Evrotra.Sonanoka
                 {
                     return;
                 }
-                note.Length = length;
                 ResizeNote(EditorEvents[note], length, snapshot);
+                note.Length = length;
                 return;
             }
             var x = Math.Min(n.Tick - note.Tick, length);
@@ -345,8 +345,8 @@ namespace Evrotra.Sonanoka
             {
                 return;
             }
+            ResizeNote(EditorEvents[note], x, snapshot);
             note.Length = x;
-            ResizeNote(EditorEvents[note], note.Length, snapshot);
         }
 
         /// <summary>
@@ -782,6 +782,7 @@ namespace Evrotra.Sonanoka
                 UpdateTimeline();
             } catch(Exception e)
             {
+                Debug.Log(e);
             }
             yield break;
         }
@@ -835,6 +836,8 @@ namespace Evrotra.Sonanoka
             Rhythm                  = chart.Rhythm;
             RhythmInputField.text   = Rhythm.ToString();
             Timebase                = chart.Timebase;
+            // The grid keeps its width in beats, so its step in ticks follows the new Timebase.
+            QuantizeTick            = (int)Math.Round(Timebase * QuantizeNoteSize / TimebaseNoteSize);
             MusicFileInputField.text= chart.MusicFile;
             // The coroutine runs only up to its first yield before the fields below are set, so a
             // finished load can later replace Length with the audio length.
@@ -869,9 +872,10 @@ namespace Evrotra.Sonanoka
         public void TrueUWAGAKI()
         {
             SaveDialog.SetActive(false);
-            // Saves beside the music file. TrueUWAGAKI writes without asking, and
-            // OnSaveButtonClick asks first when the file already exists.
-            string path = Path.Combine(Path.GetDirectoryName(MusicFileInputField.text), ChartFileName.text);
+            // Saves to the chart file name, the path Open reads; the music is looked for beside it.
+            // TrueUWAGAKI writes without asking, and OnSaveButtonClick asks first when the file
+            // already exists.
+            string path = ChartFileName.text;
             Chart t = CreateChart();
             string json = JsonUtility.ToJson(t);
             File.WriteAllText(path, json);
@@ -884,7 +888,7 @@ namespace Evrotra.Sonanoka
 
         public void OnSaveButtonClick()
         {
-            string path = Path.Combine(Path.GetDirectoryName(MusicFileInputField.text), ChartFileName.text);
+            string path = ChartFileName.text;
             if(File.Exists(path))
             {
                 SaveDialog.SetActive(true);
@@ -930,7 +934,7 @@ namespace Evrotra.Sonanoka
 
         public void TestPlay()
         {
-            Game.TestPlay(CreateChart(), GetPath());
+            Game.TestPlay(CreateChart(), GetPath(), ChartFileName.text);
         }
 
         public void Play()
@@ -952,8 +956,9 @@ namespace Evrotra.Sonanoka
             // Seconds per tick: a quarter note lasts 60 / BPM, divided over Timebase ticks. At 120
             // BPM with Timebase 960 this is about 0.00052 s.
             double TickTime = (240.0 / (BPM * 4)) / Timebase;
-            // float.Parse throws when the start seconds field is empty or not a number.
-            var startSeconds = float.Parse(StartSecondsInputField.text);
+            // An empty start seconds field counts as 0, as in CreateChart; other text that is not a
+            // number throws.
+            var startSeconds = StartSecondsInputField.text != string.Empty ? float.Parse(StartSecondsInputField.text) : 0;
             // Only notes from the cursor onwards are sounded, in tick order.
             var notes = Notes.Values.Where(x=>x.Tick >= CursorTick).OrderBy( x=> x.Tick).ToArray();
             int ni = 0;

@@ -48,10 +48,13 @@ namespace Evrotra.Sonanoka
 				{
 					Directory.CreateDirectory(ChartsPath);
 				}
-				catch { }
+				catch (Exception e)
+				{
+					Debug.LogError(e);
+				}
 			}
 			var avails = new Dictionary<string, ViewItem>();
-			var files = Directory.GetFiles(ChartsPath, "*", SearchOption.AllDirectories);
+			var files = Directory.Exists(ChartsPath) ? Directory.GetFiles(ChartsPath, "*", SearchOption.AllDirectories) : new string[0];
 			foreach (var file in files)
 			{
 				try
@@ -401,26 +404,26 @@ namespace Evrotra.Sonanoka
 
 		public void SelectChartE()
 		{
-			var files = Current.Difficult.Where(x => x.Difficult == Difficult.Easy).FirstOrDefault();
+			var files = Current.Difficult?.Where(x => x.Difficult == Difficult.Easy).FirstOrDefault();
 			if (files == null) return;
 			PlayGame(files, Difficult.Easy);
 		}
 
 		public void SelectChartN()
 		{
-			var files = Current.Difficult.Where(x => x.Difficult == Difficult.Normal).FirstOrDefault();
+			var files = Current.Difficult?.Where(x => x.Difficult == Difficult.Normal).FirstOrDefault();
 			if (files == null) return;
 			PlayGame(files, Difficult.Normal);
 		}
 		public void SelectChartH()
 		{
-			var files = Current.Difficult.Where(x => x.Difficult == Difficult.Hard).FirstOrDefault();
+			var files = Current.Difficult?.Where(x => x.Difficult == Difficult.Hard).FirstOrDefault();
 			if (files == null) return;
 			PlayGame(files, Difficult.Hard);
 		}
 		public void SelectChartL()
 		{
-			var files = Current.Difficult.Where(x => x.Difficult == Difficult.Lunatic).FirstOrDefault();
+			var files = Current.Difficult?.Where(x => x.Difficult == Difficult.Lunatic).FirstOrDefault();
 			if (files == null) return;
 			PlayGame(files, Difficult.Lunatic);
 		}

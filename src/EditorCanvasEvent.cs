@@ -71,6 +71,11 @@ namespace Evrotra.Sonanoka
             }
             else
             {
+                // Releasing Shift hides the box, as the end of a mouse drag does.
+                if (Selecting)
+                {
+                    DragPanel.sizeDelta = Vector2.zero;
+                }
                 Selecting = false;
             }
         }

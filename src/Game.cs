@@ -1082,7 +1082,7 @@ namespace Evrotra.Sonanoka
         /// Test play loads additively over the editor scene after deactivating its roots, and
         /// EndTestPlay brings them back.
         /// </summary>
-        internal static void TestPlay(Chart chart, string path)
+        internal static void TestPlay(Chart chart, string path, string chartFile)
         {
             TestPlayChart = chart;
             GameChartFile = Path.Combine(path, "dummy.schart");
@@ -1092,9 +1092,9 @@ namespace Evrotra.Sonanoka
             {
                 item.SetActive(false);
             }
-            // The difficulty comes from the inner extension of the chart file name. If parsing
-            // fails, it stays Normal.
-            var dname = Path.GetExtension(Path.GetFileNameWithoutExtension(path));
+            // The difficulty comes from the inner extension of the chart file name, without its
+            // dot. If parsing fails, it stays Normal.
+            var dname = Path.GetExtension(Path.GetFileNameWithoutExtension(chartFile)).TrimStart('.');
             GameDifficult = Difficult.Normal;
             try
             {
@@ -1122,6 +1122,8 @@ namespace Evrotra.Sonanoka
             IsRunning = false;
             IsTestPlay = false;
             TestPlayChart = null;
+            // The pause menu may have left timeScale at 0, which would freeze the editor.
+            UnityEngine.Time.timeScale = 1;
             var op = SceneManager.UnloadSceneAsync("Game");
             // Reactivates the editor scene at once. Its other roots are reactivated only after the
             // unload completes.

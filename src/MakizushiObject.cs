@@ -86,6 +86,7 @@ namespace Evrotra.Sonanoka {
         {
             if (!DishPositionFlag) {
                 DishPosition = Dish.transform.position.x - transform.position.x;
+                DishPositionFlag = true;
             }
             if (button1 && Game.Hit(Distance2)) {
                 if( Game.Hit(Distance)) {

@@ -15,7 +15,7 @@ namespace Evrotra.Sonanoka {
         static SonanokaVersion()
         {
             Version = new Version(VersionString);
-            Server = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "http://files.example/sonanoka/";
+            Server = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "https://files.example/sonanoka/";
             Latest = Server + "latest";
         }
 

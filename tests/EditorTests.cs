@@ -131,12 +131,21 @@ namespace Evrotra.Sonanoka.Tests
             Assert.True(Active("OpenDialog"));
             Run("click TrueOpen");
             Assert.Equal("Sushi@0+960 Toy@960+960", Notes());
+
+            // A bare chart name saves where Open reads it, whatever folder the music names.
+            Run("type ChartFileName bare.schart", "type MusicFile charts/song/song.wav", "click OnSaveButtonClick", "key Delete", "key C", "click OnOpenButtonClick", "click TrueOpen");
+            Assert.Equal("Sushi@0+960 Toy@960+960", Notes());
+
+            // The grid step in ticks follows an opened chart's Timebase.
+            File.WriteAllText("charts/song/tb.schart", "{\"MusicFile\":\"song.wav\",\"Timebase\":480,\"BPM\":120,\"Note\":4,\"Rhythm\":4,\"Length\":4,\"Notes\":[]}");
+            Run("type ChartFileName charts/song/tb.schart", "click OnOpenButtonClick", "key Home", "key Z");
+            Assert.Equal("Sushi@0+480", Notes());
         }
 
         [Fact]
         public void PlayRecordsKeysAtThePlayhead()
         {
-            Run("type MusicFile charts/song/song.wav", "click OnMusicLoadButtonClick", "click Play", "wait 1.2", "key X", "click Play");
+            Run("type MusicFile charts/song/song.wav", "click OnMusicLoadButtonClick", "type StartSeconds ", "click Play", "wait 1.2", "key X", "click Play");
             Assert.Equal("Toy@1920+960", Notes());
             Assert.False(Find<AudioSource>("Main Camera").isPlaying);
         }
@@ -144,10 +153,13 @@ namespace Evrotra.Sonanoka.Tests
         [Fact]
         public void TestPlayRunsTheGameOverTheEditorAndEndComesBack()
         {
-            Run("type ChartFileName charts/song/x.normal.schart", "type MusicFile song.wav", "key RightArrow", "key Z", "click TestPlay", "wait 1");
+            Run("type ChartFileName charts/song/x.hard.schart", "type MusicFile song.wav", "key RightArrow", "key Z", "click TestPlay", "wait 1");
             Assert.Null(Find<ChartEditor>("ChartEditor"));
             Assert.NotNull(Find<Transform>("Sushi"));
-            Run("click OnTestPlayEndClick", "wait 0.1");
+            Assert.Equal(6 * 1.75f, Find<Game>("Game").LaneSpeed);
+            // Quitting from the pause menu leaves the clock stopped until test play ends.
+            Run("key Escape", "click Yes", "click OnTestPlayEndClick", "wait 0.1");
+            Assert.Equal(1, Time.timeScale);
             Assert.NotNull(Find<ChartEditor>("ChartEditor"));
             Assert.Null(Find<Game>("Game"));
             Assert.Equal("Sushi@960+960", Notes());
