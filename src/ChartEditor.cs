@@ -836,8 +836,10 @@ namespace Evrotra.Sonanoka
             Rhythm                  = chart.Rhythm;
             RhythmInputField.text   = Rhythm.ToString();
             Timebase                = chart.Timebase;
-            // The grid keeps its width in beats, so its step in ticks follows the new Timebase.
+            // The grid and the cursor keep their places in pixels, so their ticks follow the new
+            // Timebase.
             QuantizeTick            = (int)Math.Round(Timebase * QuantizeNoteSize / TimebaseNoteSize);
+            CursorTick              = (int)(Cursor.localPosition.x / TimebaseNoteSize * Timebase);
             MusicFileInputField.text= chart.MusicFile;
             // The coroutine runs only up to its first yield before the fields below are set, so a
             // finished load can later replace Length with the audio length.

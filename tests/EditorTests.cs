@@ -136,10 +136,11 @@ namespace Evrotra.Sonanoka.Tests
             Run("type ChartFileName bare.schart", "type MusicFile charts/song/song.wav", "click OnSaveButtonClick", "key Delete", "key C", "click OnOpenButtonClick", "click TrueOpen");
             Assert.Equal("Sushi@0+960 Toy@960+960", Notes());
 
-            // The grid step in ticks follows an opened chart's Timebase.
+            // The grid step and the cursor's tick follow an opened chart's Timebase.
+            var at = (int)(Cursor() / 100 * 480);
             File.WriteAllText("charts/song/tb.schart", "{\"MusicFile\":\"song.wav\",\"Timebase\":480,\"BPM\":120,\"Note\":4,\"Rhythm\":4,\"Length\":4,\"Notes\":[]}");
-            Run("type ChartFileName charts/song/tb.schart", "click OnOpenButtonClick", "key Home", "key Z");
-            Assert.Equal("Sushi@0+480", Notes());
+            Run("type ChartFileName charts/song/tb.schart", "click OnOpenButtonClick", "key Z");
+            Assert.Equal("Sushi@" + at + "+480", Notes());
         }
 
         [Fact]
