@@ -765,7 +765,10 @@ namespace Evrotra.Sonanoka
                 yield break;
             } 
             if (www == null || www.error != null)
-            { yield break; }
+            {
+                www?.Dispose();
+                yield break;
+            }
 
             while (!www.isDone)
             {
@@ -784,6 +787,8 @@ namespace Evrotra.Sonanoka
             {
                 Debug.Log(e);
             }
+            // The clip holds its own copy of the data.
+            www.Dispose();
             yield break;
         }
 

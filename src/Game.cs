@@ -865,13 +865,19 @@ namespace Evrotra.Sonanoka
             }
             else
             {
-                // The input was consumed without a judged hit item, so the success animation is
-                // shown.
-                if (!sushi && sushiw || !toy && toyw)
+                // The input was consumed without a judged hit item, so the success animation for
+                // its side is shown.
+                if (!sushi && sushiw)
                 {
                     HideRumia();
                     SushiSuccessBody.Play();
                     SushiSuccessArm.Play();
+                }
+                else if (!toy && toyw)
+                {
+                    HideRumia();
+                    ToySuccessBody.Play();
+                    ToySuccessArm.Play();
                 }
             }
 
