@@ -153,7 +153,7 @@ namespace Evrotra.Sonanoka
         public MonoBehaviour SushiLaneObject;
         public MeasureLine MeasureLine;
         private SushiLane SushiLane;
-        internal float X2 = 10f;
+        internal float EdgeX = 10f;
         internal float SushiX = -5f;
         public float LaneSpeed { get; protected set; }
         public Camera MainCamera;
@@ -177,8 +177,8 @@ namespace Evrotra.Sonanoka
         public GameObject EndGameAnimation;
         void Start()
         {
-            Meta = Meta2;
-            Meta2 = null;
+            Meta = NextMeta;
+            NextMeta = null;
             var st = new Settings();
 
             SushiKey = st.Key1;
@@ -224,8 +224,8 @@ namespace Evrotra.Sonanoka
 
         IEnumerator HighResolutionAudioTimer()
         {
-            double oldtime = -1;
-            double oldtime2 = 0;
+            double lastReading = -1;
+            double lastReadingAt = 0;
             while (true)
             {
                 yield return null;
@@ -242,15 +242,15 @@ namespace Evrotra.Sonanoka
                 // AudioSource.time advances in coarse steps, so between two identical readings the
                 // frame clock is added to smooth it. For example, a reading of 1.20 s repeated
                 // 0.016 s after it was first seen gives 1.216 s.
-                if (oldtime == t)
+                if (lastReading == t)
                 {
-                    HighResolutionAudioTime = t + (UnityEngine.Time.time - oldtime2);
+                    HighResolutionAudioTime = t + (UnityEngine.Time.time - lastReadingAt);
                     continue;
                 }
                 // Remembers the frame time at which this audio reading first appeared, the base
                 // for the interpolation above.
-                oldtime2 = UnityEngine.Time.time;
-                oldtime = t;
+                lastReadingAt = UnityEngine.Time.time;
+                lastReading = t;
                 HighResolutionAudioTime = t;
             }
         }
@@ -281,7 +281,7 @@ namespace Evrotra.Sonanoka
         {
             get
             {
-                return ((float)TimeEx);
+                return (float)TimeEx;
             }
         }
 
@@ -365,9 +365,9 @@ namespace Evrotra.Sonanoka
 
             int i = 0;
 
-            // The lead-in is the time an item needs to travel from X2 to SushiX at LaneSpeed. For
+            // The lead-in is the time an item needs to travel from EdgeX to SushiX at LaneSpeed. For
             // example, with (10 - (-5)) / 7.5 it is 2 s.
-            DelayTime = (X2 - SushiX) / LaneSpeed;
+            DelayTime = (EdgeX - SushiX) / LaneSpeed;
 
             yield return null;
 
@@ -375,9 +375,9 @@ namespace Evrotra.Sonanoka
 
             IsRunning = true;
             var animtick = Chart.Timebase;
-            var animtick2 = Chart.Timebase;
+            var nextAnimTick = Chart.Timebase;
             var measureTick = (int) (Chart.Timebase * Chart.Note);
-            var measureTick2 = 0;
+            var nextMeasureTick = 0;
             var timer = HighResolutionAudioTimer();
             StartCoroutine(timer);
             var isPlayed = false;
@@ -412,16 +412,16 @@ namespace Evrotra.Sonanoka
                         // ticks, and measure lines once per Timebase*Note ticks.
                         var etick = (int)(time / TickTime);
 
-                        if (etick - animtick2 >= 0)
+                        if (etick - nextAnimTick >= 0)
                         {
                             rumiaanim.SetTrigger(animhash);
-                            animtick2 += animtick;
+                            nextAnimTick += animtick;
                         }
 
-                        if (etick - measureTick2 >= 0)
+                        if (etick - nextMeasureTick >= 0)
                         {
-                            SpawnMeasureLine(measureTick2 * TickTime);
-                            measureTick2 += measureTick;
+                            SpawnMeasureLine(nextMeasureTick * TickTime);
+                            nextMeasureTick += measureTick;
                         }
 
 
@@ -671,14 +671,14 @@ namespace Evrotra.Sonanoka
                     // sprite width and the plate offset are both set from it.
                     var length = (float)(note.Length * TickTime * LaneSpeed);
 
-                    var o2 = o.Find("巻きずし");
-                    var o3 = o2.GetComponent<SpriteRenderer>();
+                    var roll = o.Find("巻きずし");
+                    var rollSprite = roll.GetComponent<SpriteRenderer>();
                     // Converts a world length to the sprite's local space, because sprite size is
                     // in local units.
-                    var t = o2.InverseTransformVector(new Vector3(length, 0, 0));
-                    o3.size = new Vector2(t.x, o3.size.y);
-                    var o4 = o2.Find("皿");
-                    o4.position = new Vector3(o4.position.x + length, o4.position.y, o4.position.z);
+                    var t = roll.InverseTransformVector(new Vector3(length, 0, 0));
+                    rollSprite.size = new Vector2(t.x, rollSprite.size.y);
+                    var dish = roll.Find("皿");
+                    dish.position = new Vector3(dish.position.x + length, dish.position.y, dish.position.z);
                     return o;
                 default:
                     return null;
@@ -695,8 +695,7 @@ namespace Evrotra.Sonanoka
                 case NoteType.Toy:
                     return Sushi.gameObject.GetComponent<SpriteRenderer>().bounds.size.x;
                 case NoteType.Makizushi:
-                    var length = (float)(note.Length * TickTime * LaneSpeed);
-                    return length;
+                    return (float)(note.Length * TickTime * LaneSpeed);
                 default:
                     return 0;
             }
@@ -711,7 +710,7 @@ namespace Evrotra.Sonanoka
         /// True when the particle is within d seconds of its end or has already stopped, so Rumia
         /// can reappear without a one-frame gap.
         /// </summary>
-        bool IsParticleREFWE(ParticleSystem ps, float d)
+        bool IsParticleEnding(ParticleSystem ps, float d)
         {
             if (ps.time >= ps.main.duration - d)
             {
@@ -768,10 +767,10 @@ namespace Evrotra.Sonanoka
             }
 
             var delta = UnityEngine.Time.deltaTime;
-            if (IsParticleREFWE(SushiFailArm, delta)
-                 && IsParticleREFWE(SushiSuccessArm, delta)
-                 && IsParticleREFWE(ToyFailArm, delta)
-                 && IsParticleREFWE(ToySuccessArm, delta))
+            if (IsParticleEnding(SushiFailArm, delta)
+                 && IsParticleEnding(SushiSuccessArm, delta)
+                 && IsParticleEnding(ToyFailArm, delta)
+                 && IsParticleEnding(ToySuccessArm, delta))
             {
                 ShowRumia();
             }
@@ -789,10 +788,10 @@ namespace Evrotra.Sonanoka
 
             var sushi = Input.GetKeyDown(SushiKey) || Input.GetKeyDown(SushiKey2);
             var toy = Input.GetKeyDown(ToyKey) || Input.GetKeyDown(ToyKey2);
-            // The "w" copies keep what was pressed this frame. CheckHit may clear sushi and toy as
-            // it consumes them.
-            var sushiw = sushi;
-            var toyw = toy;
+            // The Pressed copies keep what was pressed this frame. CheckHit may clear sushi and toy
+            // as it consumes them.
+            var sushiPressed = sushi;
+            var toyPressed = toy;
             if (Input.touchSupported)
             {
                 foreach (var touch in Input.touches)
@@ -814,8 +813,8 @@ namespace Evrotra.Sonanoka
                     }
                 }
             }
-            toyw = toy;
-            sushiw = sushi;
+            toyPressed = toy;
+            sushiPressed = sushi;
 
             SushiBaseObject e = null;
             var edst = 0.0;
@@ -845,14 +844,14 @@ namespace Evrotra.Sonanoka
 
             if (e != null)
             {
-                if (sushiw)
+                if (sushiPressed)
                 {
                     HideRumia();
                     SushiSuccessBody.Play();
                     SushiSuccessArm.Play();
 
                 }
-                else if (toyw)
+                else if (toyPressed)
                 {
                     HideRumia();
                     ToySuccessBody.Play();
@@ -867,13 +866,13 @@ namespace Evrotra.Sonanoka
             {
                 // The input was consumed without a judged hit item, so the success animation for
                 // its side is shown.
-                if (!sushi && sushiw)
+                if (!sushi && sushiPressed)
                 {
                     HideRumia();
                     SushiSuccessBody.Play();
                     SushiSuccessArm.Play();
                 }
-                else if (!toy && toyw)
+                else if (!toy && toyPressed)
                 {
                     HideRumia();
                     ToySuccessBody.Play();
@@ -1065,7 +1064,7 @@ namespace Evrotra.Sonanoka
 
         /// <summary>
         /// Static fields carry the choice across the scene load. Start reads them and clears IsGame
-        /// and Meta2.
+        /// and NextMeta.
         /// </summary>
         internal static AsyncOperation GamePlay(string path, Difficult d, string c, Metadata meta)
         {
@@ -1073,7 +1072,7 @@ namespace Evrotra.Sonanoka
             GameChartFile = path;
             GameDifficult = d;
             ChartName = c;
-            Meta2 = meta;
+            NextMeta = meta;
             return SceneManager.LoadSceneAsync("Game", LoadSceneMode.Single) ;
         }
 
@@ -1121,7 +1120,7 @@ namespace Evrotra.Sonanoka
             callback();
         }
 
-        static Metadata Meta2;
+        static Metadata NextMeta;
 
         void EndTestPlay()
         {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace Evrotra.Sonanoka {
     public class MakizushiObject : SushiBaseObject
     {
-        bool f;
+        bool AutoPlayed;
         private double start = double.NaN;
         float OldTime;
 
@@ -24,14 +24,14 @@ namespace Evrotra.Sonanoka {
         {
             get
             {
-                if (Distance3 > 0 && !Game.Hit(Distance2)) {
+                if (SignedSpanDistance > 0 && !Game.Hit(SpanDistance)) {
                     return false;
                 }
                 return true;
             }
         }
 
-        double Distance3
+        double SignedSpanDistance
         {
             get
             {
@@ -43,7 +43,7 @@ namespace Evrotra.Sonanoka {
             }
         }
 
-        public double Distance2 { get {
+        public double SpanDistance { get {
                 var x = Game.Time - Note.Tick * Game.TickTime - Game.DelayTime - Game.Chart.StartSeconds;
                 if (x > 0 && x < Note.Length * Game.TickTime) {
                     return 0;
@@ -64,7 +64,7 @@ namespace Evrotra.Sonanoka {
         public override JudgeType Judge()
         {
             if (IsEnd) {
-                var s = Note.Length * (double)Game.TickTime;
+                var s = Note.Length * Game.TickTime;
                 if(Count / s < Game.MakizushiPerSecond) {
                     return JudgeType.Bad;
                 }
@@ -88,7 +88,7 @@ namespace Evrotra.Sonanoka {
                 DishPosition = Dish.transform.position.x - transform.position.x;
                 DishPositionFlag = true;
             }
-            if (button1 && Game.Hit(Distance2)) {
+            if (button1 && Game.Hit(SpanDistance)) {
                 if( Game.Hit(Distance)) {
                     IsEnd = true;
                     return true;
@@ -141,12 +141,12 @@ namespace Evrotra.Sonanoka {
             base.Update();
             var auto = Game.IsAutoPlay;
             if (IsHit() && (Game.Time - OldTime) >= Game.MakizushiInterval) {
-                f = false;
+                AutoPlayed = false;
             }
-            if (auto && !f && IsHit()) {
+            if (auto && !AutoPlayed && IsHit()) {
                 OldTime = Game.Time;
 
-                f = true;
+                AutoPlayed = true;
                 Game.AudioSource.PlayOneShot(Game.Chew);
             }
         }

@@ -33,7 +33,6 @@ namespace Evrotra.Sonanoka {
 
             UV = Mesh.uv;
 
-            var renderer = GetComponent<Renderer>();
             Width = transform.localScale.x;
             Mesh.vertices = vertices;
             Mesh.uv = UV;
@@ -49,7 +48,7 @@ namespace Evrotra.Sonanoka {
                 Destroy(gameObject);
             }
             double time = Game.Time - StartTime - Game.Chart.StartSeconds;
-            double x = Game.X2 - time * Game.LaneSpeed + SushiX;
+            double x = Game.EdgeX - time * Game.LaneSpeed + SushiX;
 
             var ax = Camera.ScreenToWorldPoint(MainCamera.WorldToScreenPoint(new Vector3((float)x, 0, 0))).x;
 

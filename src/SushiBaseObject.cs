@@ -18,12 +18,12 @@ namespace Evrotra.Sonanoka {
         protected double StartTime;
         protected Note Note;
 
-        public void Init(Game g, float w, double s, Note n)
+        public void Init(Game game, float width, double startTime, Note note)
         {
-            Game = g;
-            Width = w;
-            StartTime = s;
-            Note = n;
+            Game = game;
+            Width = width;
+            StartTime = startTime;
+            Note = note;
         }
 
         void Start()
@@ -65,11 +65,11 @@ namespace Evrotra.Sonanoka {
         protected virtual void Update () {
             // 座標計算
             var time = Game.Time - StartTime - Game.Chart.StartSeconds;
-            var x = Game.X2 - time * Game.LaneSpeed;
+            var x = Game.EdgeX - time * Game.LaneSpeed;
             transform.position = new Vector3((float)x, transform.position.y, transform.position.z);
 
             // 時間切れで消えるやつ
-            if (x + Width < -Game.X2 || !Game.IsRunning) {
+            if (x + Width < -Game.EdgeX || !Game.IsRunning) {
                 Game.DestroySushi(this, true);
             }
         }

@@ -26,11 +26,11 @@ namespace Evrotra.Sonanoka {
             var texture = renderer.material.mainTexture;
             Width = texture.width;
 
-            var ratioa = (float)texture.width / (float)texture.height;
+            var ratio = (float)texture.width / texture.height;
 
             for(int i = 0; i < vertices.Length; i++)
             {
-                vertices[i].x *= ratioa;
+                vertices[i].x *= ratio;
                 vertices[i].x *= 30;
                 UV[i].x *= 30;
             }
@@ -48,7 +48,7 @@ namespace Evrotra.Sonanoka {
 
             double time = Game.TimeEx;
 
-            float x = (float)(Game.X2 - time * Game.LaneSpeed);
+            float x = (float)(Game.EdgeX - time * Game.LaneSpeed);
 
             float offset = x / Width;
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 namespace Evrotra.Sonanoka {
     public class ToyObject : SushiBaseObject {
-        bool f = false;
+        bool AutoPlayed = false;
 
         internal override bool CheckHit(ref bool button1, ref bool button2)
         {
@@ -21,8 +21,8 @@ namespace Evrotra.Sonanoka {
         {
             base.Update();
             var auto = Game.IsAutoPlay;
-            if (auto && !f && IsHit()) {
-                f = true;
+            if (auto && !AutoPlayed && IsHit()) {
+                AutoPlayed = true;
                 Game.AudioSource.PlayOneShot(Game.Chop);
             }
         }
