@@ -47,11 +47,11 @@ namespace Evrotra.Sonanoka
         /// Argument order is type, length, tick, which differs from the field order; Clone depends
         /// on this.
         /// </summary>
-        public Note(NoteType t, int m, int p)
+        public Note(NoteType type, int length, int tick)
         {
-            Type = t;
-            Length = m;
-            Tick = p;
+            Type = type;
+            Length = length;
+            Tick = tick;
         }
 
         public override bool Equals(object obj)

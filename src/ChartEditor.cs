@@ -190,8 +190,6 @@ namespace Evrotra.Sonanoka
 
         internal void MoveCursor(Vector2 pressPosition)
         {
-            // Raw unquantized tick.
-            int xtick = (int)(pressPosition.x / TimebaseNoteSize * Timebase);
             double x = QuantizeNoteRound(pressPosition.x);  
             CursorTick  = (int)(x / TimebaseNoteSize * Timebase);
             Cursor.localPosition = new Vector3((float)x, 0, 0);
@@ -240,7 +238,7 @@ namespace Evrotra.Sonanoka
 
                 // x must be recomputed from the moved tick so the view matches the data.
                 n.Tick = last.Tick + last.Length;
-                x = ((double)n.Tick / (double)Timebase) * TimebaseNoteSize;
+                x = ((double)n.Tick / Timebase) * TimebaseNoteSize;
             }
             else
             {
@@ -272,7 +270,7 @@ namespace Evrotra.Sonanoka
                 if(isInNote && last != null)
                 {
                     n.Tick = last.Tick + last.Length;
-                    x = ((double)n.Tick / (double)Timebase) * TimebaseNoteSize;
+                    x = ((double)n.Tick / Timebase) * TimebaseNoteSize;
 
                 }
             }
@@ -286,7 +284,7 @@ namespace Evrotra.Sonanoka
         public void AddNote(Note item, bool snapshot = false)
         {
 
-            double x = ((double)item.Tick / (double)Timebase) * TimebaseNoteSize;
+            double x = ((double)item.Tick / Timebase) * TimebaseNoteSize;
             AddNote(x, item, snapshot);
         }
 
@@ -1040,10 +1038,10 @@ namespace Evrotra.Sonanoka
         {
             if (t == -1)
             {
-                double beatTime = ((240.0 / BPM) / 4) / Timebase;
+                double tickTime = ((240.0 / BPM) / 4) / Timebase;
                 // Converts the song length to ticks, snaps it to the grid, and backs off one step
                 // so the cursor sits in the last cell.
-                t = Quantize((int)(Length / beatTime)) - QuantizeTick;
+                t = Quantize((int)(Length / tickTime)) - QuantizeTick;
             }
             CursorTick = t;
             Cursor.localPosition = new Vector3((float)((double)t / Timebase * TimebaseNoteSize), 0, 0);

@@ -72,15 +72,15 @@ namespace Evrotra.Sonanoka
 					}
 					else if (ext.Equals(".schart", StringComparison.OrdinalIgnoreCase))
 					{
-                        string ntmp = Path.GetFileNameWithoutExtension(file);
+                        string nameWithDifficulty = Path.GetFileNameWithoutExtension(file);
 						// A chart file is named "<song>.<difficulty>.schart"; after the outer
 						// extension is stripped, the remaining extension is the difficulty, e.g.
 						// "abc.hard" gives ".hard".
-						var diff = Path.GetExtension(ntmp);
+						var diff = Path.GetExtension(nameWithDifficulty);
 						// The parse ignores case. A difficulty name that is not in the enum
 						// throws, and the catch below logs it and skips only this file.
 						var difficult = (Difficult)Enum.Parse(typeof(Difficult), diff.Substring(1), true);
-						var name = Path.GetFileNameWithoutExtension(ntmp);
+						var name = Path.GetFileNameWithoutExtension(nameWithDifficulty);
                         if (!avails.ContainsKey(name)) avails.Add(name, new ViewItem() { Metadata = new Metadata() { Title = name }, Difficult = new List<ChartFile>(), ChartPanel = this.ChartPanel });
 						avails[name].Difficult.Add(new ChartFile() { Difficult = difficult, Path = file });
 					}
@@ -190,8 +190,7 @@ namespace Evrotra.Sonanoka
 			if (index < 0) index = ItemList.Count - (-index % ItemList.Count);
             // Wraps forward so the carousel loops: with 7 items, index 9 becomes 2.
             if (index >= ItemList.Count) index %= ItemList.Count;
-			var viewItem = ItemList[index];
-			return viewItem;
+			return ItemList[index];
 		}
 
 		private void UpdateChartPanel(int index)
@@ -247,11 +246,11 @@ namespace Evrotra.Sonanoka
 		{
 			// Non-chart entries show their raw description with no credits or scores.
 			if (Current.Difficult == null) return m.Description;
-			string tmps = string.Empty;
-			if(!string.IsNullOrEmpty(m.Author)) tmps += "\n譜面作成者:" + m.Author;
-			if (!string.IsNullOrEmpty(m.Composer)) tmps += "\n作曲者:" + m.Composer;
-			if (!string.IsNullOrEmpty(m.Original)) tmps += "\n原曲:" + m.Original;
-			if (!string.IsNullOrEmpty(m.Arranger)) tmps += "\n編曲者:" + m.Arranger;
+			string text = string.Empty;
+			if(!string.IsNullOrEmpty(m.Author)) text += "\n譜面作成者:" + m.Author;
+			if (!string.IsNullOrEmpty(m.Composer)) text += "\n作曲者:" + m.Composer;
+			if (!string.IsNullOrEmpty(m.Original)) text += "\n原曲:" + m.Original;
+			if (!string.IsNullOrEmpty(m.Arranger)) text += "\n編曲者:" + m.Arranger;
 			if (Current.Difficult.Count > 0)
 			{
 				// The high-score key is the song name with both the difficulty and ".schart"
@@ -262,17 +261,17 @@ namespace Evrotra.Sonanoka
 					var scores = highScore.Scores[name];
 					if (scores != null && scores.Scores != null)
 					{
-						tmps += "\nハイスコア";
-						foreach (var difficSocre in scores.Scores)
+						text += "\nハイスコア";
+						foreach (var difficultyScore in scores.Scores)
 						{
-							tmps += string.Format("\n{0}:{1}", difficSocre.Key, difficSocre.Value.Total);
+							text += string.Format("\n{0}:{1}", difficultyScore.Key, difficultyScore.Value.Total);
 						}
 					}
 				}
 			}
 			// Credits and scores replace the description entirely; the description itself goes to
 			// the separate Description text.
-			return tmps + string.Empty;
+			return text;
 		}
 
 		private void ChangeChartPanel(int index)
@@ -286,9 +285,9 @@ namespace Evrotra.Sonanoka
 			UpdateChartPanel(index);
 		}
 
-		private class D : MonoBehaviour
+		private class ItemIndex : MonoBehaviour
 		{
-			public int i;
+			public int Index;
 		}
 
 		private GameObject Add(RectTransform item, int index)
@@ -299,7 +298,7 @@ namespace Evrotra.Sonanoka
 			var viewItem = GetViewItem(index);
 			// Stores the wrapped-around item index on the tile so Left and Right can read which
 			// entry sits in the center slot.
-			r.gameObject.AddComponent<D>().i = index;
+			r.gameObject.AddComponent<ItemIndex>().Index = index;
 			r.GetComponentInChildren<Text>().fontSize = 26;
 			r.GetComponentInChildren<Text>().text = viewItem.Metadata.Title;
 			return r.gameObject;
@@ -311,14 +310,14 @@ namespace Evrotra.Sonanoka
 			// A press during an animation is queued as the opposite flag. Update then re-invokes
 			// this method each frame until the running animations finish, and EndAnimationFlag
 			// makes them jump to their end.
-			if (kani || AnimCount > 0)
+			if (Preparing || AnimCount > 0)
 			{
 				this.leftQueued = true;
 				EndAnimationFlag = true;
 				return;
 			}
 			AudioSource.PlayOneShot(Seek);
-			kani = true;
+			Preparing = true;
 			EndAnimationFlag = false;
 			leftQueued = false;
 			rightQueued = false;
@@ -335,25 +334,25 @@ namespace Evrotra.Sonanoka
 			// so Index stays one past the rightmost tile.
 			var i = Add(Ita0, Index -- - Item.Count - 2);
 			Item.Insert(0, i);
-			ChangeChartPanel(Item[Center].GetComponent<D>().i);
+			ChangeChartPanel(Item[Center].GetComponent<ItemIndex>().Index);
 			// The new tile starts from the Ita0 template and slides into slot 0's old tile's
 			// place.
 			StartCoroutine(MoveLeft(i, 1, Item[1], true));
-			// The coroutines wait on kani, so all of them read their start and end states before
-			// any tile moves.
-			kani = false;
+			// The coroutines wait on Preparing, so all of them read their start and end states
+			// before any tile moves.
+			Preparing = false;
 		}
 		public void Left()
 		{
 			int N = 1;
-			if (kani || AnimCount > 0)
+			if (Preparing || AnimCount > 0)
 			{
 				this.rightQueued = true;
 				EndAnimationFlag = true;
 				return;
 			}
 			AudioSource.PlayOneShot(Seek);
-			kani = true;
+			Preparing = true;
 			rightQueued = false;
 			EndAnimationFlag = false;
 			leftQueued = false;
@@ -366,9 +365,9 @@ namespace Evrotra.Sonanoka
 			Item.Remove(Item[0]);
 			var i = Add(ItaR, Index++);
 			Item.Add(i);
-			ChangeChartPanel(Item[Center].GetComponent<D>().i);
+			ChangeChartPanel(Item[Center].GetComponent<ItemIndex>().Index);
 			StartCoroutine(MoveLeft(i, Item.Count - 1, Item[Item.Count - 2], false));
-			kani = false;
+			Preparing = false;
 		}
 
 		private void PlayOK()
@@ -484,7 +483,7 @@ namespace Evrotra.Sonanoka
 					tce = old.GetComponentInChildren<Text>().color;
 				}
 			}
-			while (kani) yield return null;
+			while (Preparing) yield return null;
 			float times = 0f;
 			// The tile leaving the center slot shrinks first, in 0.1 s, before the 0.5 s slide.
 			if (i == Center)
@@ -570,7 +569,7 @@ namespace Evrotra.Sonanoka
 			}
 		}
 		int AnimCount = 0;
-		bool kani = false;
+		bool Preparing = false;
 		public GameObject WaitAnim;
 	}
 }

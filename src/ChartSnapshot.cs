@@ -11,10 +11,10 @@ namespace Evrotra.Sonanoka {
 		public Dictionary<int, Note> RedoBuffer;
 		public int CursorTick;
 		int RedoTick;
-		public ChartSnapshot(Dictionary<int, Note> b, int c)
+		public ChartSnapshot(Dictionary<int, Note> notes, int cursorTick)
 		{
-			Buffer = DeepClone(b);
-			CursorTick = c;
+			Buffer = DeepClone(notes);
+			CursorTick = cursorTick;
 		}
 		/// <summary>
 		/// Clones each value so later edits to the live notes do not change the snapshot.
@@ -30,7 +30,6 @@ namespace Evrotra.Sonanoka {
 		{
 			// Redo first removes the notes in Buffer, then adds back RedoBuffer; Redo is only
 			// meaningful after Undo has filled RedoBuffer.
-			Dictionary<int, Note> old = new Dictionary<int, Note>(c.Notes);
 			//旧スナップショットに含まれるノートを削除
 			foreach(var p in Buffer) {
 				c.RemoveNote(p.Value, false);
@@ -57,7 +56,7 @@ namespace Evrotra.Sonanoka {
 					Note n = Buffer[p.Key];
 					// Reference comparison: the note is updated only when the stored object
 					// differs from the live one.
-					if((object)p.Value != (object)n) {
+					if(p.Value != n) {
 						c.UpdateNote(p.Value, n, false);
 					}
 					deleteBuffer.Remove(p.Key);

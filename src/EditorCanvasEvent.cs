@@ -123,8 +123,7 @@ namespace Evrotra.Sonanoka
         /// <param name="rhs">The right-hand object.</param>
         private static void Swap<T>(ref T lhs, ref T rhs)
         {
-            T temp;
-            temp = lhs;
+            T temp = lhs;
             lhs = rhs;
             rhs = temp;
         }

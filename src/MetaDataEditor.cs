@@ -49,7 +49,6 @@ namespace Evrotra.Sonanoka
         /// </summary>
         public void Save()
         {
-            var fileName = FileName.text;
             var data = new Metadata()
             {
                 Composer = Composer.text,

@@ -34,11 +34,11 @@ namespace Evrotra.Sonanoka {
         public Text Text;
         public double Coefficient;
 
-        public ScoreData(int v, Text badScore, double coefficient)
+        public ScoreData(int score, Text text, double coefficient)
         {
-            Score = v;
-            Text = badScore;
-            Text.text = v.ToString();
+            Score = score;
+            Text = text;
+            Text.text = score.ToString();
             Coefficient = coefficient;
         }
     }

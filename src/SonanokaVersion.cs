@@ -26,7 +26,7 @@ namespace Evrotra.Sonanoka {
                 wc.Encoding = Encoding.UTF8;
                 var ver = wc.DownloadString(Latest);
                 var pure = ver.Replace("\r", String.Empty).Replace("\n", String.Empty);
-                CachedVersion = pure;;
+                CachedVersion = pure;
                 return pure;
             }
         }
@@ -61,8 +61,7 @@ namespace Evrotra.Sonanoka {
             using (var wc = new WebClient())
             {
                 wc.Encoding = Encoding.UTF8;
-                var location = wc.DownloadString(Server + CachedVersion + "/update").Replace("\r", String.Empty).Replace("\n", String.Empty);
-                return location;
+                return wc.DownloadString(Server + CachedVersion + "/update").Replace("\r", String.Empty).Replace("\n", String.Empty);
             }
         }
     }
